@@ -82,12 +82,7 @@ namespace csharp.activex.sample
         string ImportDodatkow(object login, string plik, int LpId, int DodId);
         [DispId(29)]
         string RozliczenieProdukcji(object login, int DokumentId);
-
-        /// <summary>
-        /// DispId 29 is also assigned to RozliczenieProdukcji above, so both members share one
-        /// dispatch identifier; late-bound callers resolving by DispId cannot tell them apart.
-        /// </summary>
-        [DispId(29)]
+        [DispId(30)]
         string ZmianyKompletacji(object login);
 
         [DispId(40)]

@@ -1,0 +1,34 @@
+// Stand-in for the host ERP: its login object, session and open document, and one call of a CHello method by name.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Reflection;
+using csharp.activex.sample;
+
+public class Operator { public string Akronim = "ADMIN"; }
+public class Login { public Operator OperatorParam = new Operator(); }
+public class Element { public int TowarID; public decimal Ilosc; }
+public class Elementy : List<Element> { public Element AddNew() { Element e = new Element(); Add(e); return e; } }
+public class Dokument { public Elementy Elementy = new Elementy(); }
+public class Sesja
+{
+    public Dokument Dokument = new Dokument();
+    public void Save() { foreach (Element e in Dokument.Elementy) Console.WriteLine("Save: TowarID=" + e.TowarID + " Ilosc=" + e.Ilosc); }
+}
+
+public static class OptimaHost
+{
+    // OptimaHost.exe <metoda IHello> [argumenty bez login, Sesja, dokument]
+    [STAThread]
+    public static void Main(string[] args)
+    {
+        MethodInfo metoda = typeof(IHello).GetMethod(args[0]);
+        Sesja sesja = new Sesja();
+        List<object> wartosci = new List<object>();
+        int a = 1;
+        foreach (ParameterInfo p in metoda.GetParameters())
+            wartosci.Add(p.Name == "login" ? new Login() : p.Name == "Sesja" ? sesja : p.Name == "dokument" ? (object)sesja.Dokument
+                : Convert.ChangeType(args[a++], p.ParameterType, CultureInfo.InvariantCulture));
+        Console.WriteLine(metoda.Invoke(new CHello(), wartosci.ToArray()));
+    }
+}
