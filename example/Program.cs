@@ -1,4 +1,4 @@
-// Stand-in for the host ERP: its login object, session and open document, and one call of a CHello method by name.
+// Stand-in for the host ERP: its login, session and open document, and one call of a CHello method by name.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -8,7 +8,7 @@ using csharp.activex.sample;
 public class Operator { public string Akronim = "ADMIN"; }
 public class Login { public Operator OperatorParam = new Operator(); }
 public class Element { public int TowarID; public decimal Ilosc; }
-public class Elementy : List<Element> { public Element AddNew() { Element e = new Element(); Add(e); return e; } }
+public class Elementy : List<Element> { public Element AddNew() { Add(new Element()); return this[Count - 1]; } }
 public class Dokument { public Elementy Elementy = new Elementy(); }
 public class Sesja
 {
@@ -18,7 +18,6 @@ public class Sesja
 
 public static class OptimaHost
 {
-    // OptimaHost.exe <metoda IHello> [argumenty bez login, Sesja, dokument]
     [STAThread]
     public static void Main(string[] args)
     {

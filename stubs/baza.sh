@@ -1,6 +1,5 @@
 #!/bin/bash
-# Stand-in for the host's SQL Server: starts the local PostgreSQL (Debian's package, installed when missing)
-# and makes database optima afresh from stubs/optima.sql (host tables) and src/Sql/OptimaExt.sql (the add-on's).
+# Stand-in for the host's SQL Server: starts PostgreSQL (installed when missing), makes database optima afresh.
 set -e
 cd "$(dirname "$0")/.."
 command -v pg_ctlcluster >/dev/null || { apt-get update -qq; DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql; }
