@@ -1,4 +1,4 @@
-// Stand-in for the host ERP: its login, session and open document, and one call of a CHello method by name.
+// Stand-in for the host ERP: login, session and document, and one call of a CHello method.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

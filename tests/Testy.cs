@@ -8,7 +8,7 @@ using DokumentLibraryCore;
 using optimaEdi;
 using Xunit;
 
-// baza optima z towarami A, B, kontrahentami K1, K2, pracownikiem P1, zaznaczeniem G (1, 2)
+// baza z towarami A, B, kontrahentami K1, K2, pracownikiem P1, zaznaczeniem G (1, 2)
 public class Testy
 {
     const string Dane = "/tmp/optimaext-testy", Dok = " FROM CDN.TraNag JOIN CDN.TraElem ON TrE_TrNId = TrN_TrNId";
@@ -74,15 +74,15 @@ public class Testy
     [Fact]
     public void UstawieniaIProcedura()
     {
-        Okna(() => hello.ShowDialog("Witaj", login), f => Program.Ustawienia.KatalogSms = "sms-z-formy");
-        Assert.Contains("sms-z-formy", File.ReadAllText(Ustawienia.Katalog + "/Ustawienia.xml"));
+        Okna(() => hello.ShowDialog("Witaj", login), f => Program.Ustawienia.KatalogSms = "sms2");
+        Assert.Contains("sms2", File.ReadAllText(Ustawienia.Katalog + "/Ustawienia.xml"));
         Sql("CREATE OR REPLACE FUNCTION dodaj(kod VARCHAR, nr INT) RETURNS INT AS 'INSERT INTO CDN.Pracownicy (Pra_Kod) VALUES (kod || nr); SELECT nr' LANGUAGE sql");
         hello.UruchomProcedureSQL(login, "dodaj", "nr=7&kod=Jan%20K");
         Assert.Equal("P1,Jan K7", Wiersze("SELECT Pra_Kod FROM CDN.Pracownicy"));
     }
 
     [Fact]
-    public void UruchomSchematDokumenty_ZaznaczenieBladBlokada()
+    public void SchematDokumenty()
     {
         Schemat(1, "SELECT CAST(TrE_Cena AS INT) AS Del_PraId FROM CDN.TraElem WHERE TrE_TrNId = @TrnId", "CDN.Delegacje");
         Sql("INSERT INTO CDN.TraElem (TrE_TrNId, TrE_Cena) VALUES (1, 7), (2, NULL)");
@@ -96,7 +96,7 @@ public class Testy
     }
 
     [Fact]
-    public void Schematy_ImportProceduraZdalnaBazaParametryZebra()
+    public void Schematy()
     {
         Schemat(3, "SELECT Twr_Kod AS Pra_Kod FROM CDN.Towary WHERE Twr_Grupa = @grupa", "CDN.Pracownicy");
         Schemat(4, "SELECT current_database() AS Pra_Kod", "CDN.Pracownicy", "UPDATE CDN.Pracownicy SET Pra_Kod = Pra_Kod || '!'", "Server=localhost;Database=postgres;User Id=postgres;Password=postgres");
@@ -113,7 +113,7 @@ public class Testy
     }
 
     [Fact]
-    public void EkranImportu_SchematyWgRodzaju()
+    public void EkranImportu()
     {
         Schemat(1, "SELECT 1", rodzaj: 1);
         Schemat(2, "SELECT 1", rodzaj: 2);
@@ -122,7 +122,7 @@ public class Testy
     }
 
     [Fact]
-    public void Hello_ImportEdi_NieznanyTowar()
+    public void ImportEdi()
     {
         string plik = Plik(Program.Ustawienia.KatalogEdi, "K2;A;2;10.5\nK2;590;1;3");
         Okna(() => hello.Hello(login));
@@ -133,9 +133,9 @@ public class Testy
     }
 
     [Fact]
-    public void Kolektor_MapaSymboliImportDoBazyIDokumentu()
+    public void Kolektor()
     {
-        Okna(() => hello.KonfiguracjaMapowania(login), f => Program.Ustawienia.MapaSymboli.Add(new MapaSymbolu { Symbol = "S1", Kod = "B" }));
+        Okna(() => hello.KonfiguracjaMapowania(login), f => ((DataTable)f.Controls.OfType<DataGridView>().First().DataSource).Rows.Add("S1", "B"));
         Plik(Program.Ustawienia.KatalogKolektora, "S1;2\nA;1.5");
         Okna(() => hello.ImportKolektor(login, 9));
         Assert.Equal("2:9:2:2.0000,2:9:1:1.5000", Wiersze("SELECT TrN_Typ, TrN_PodId, TrE_TwrId, TrE_Ilosc" + Dok));
@@ -147,7 +147,7 @@ public class Testy
     }
 
     [Fact]
-    public void Eksporty_KolektorIPcm()
+    public void Eksporty()
     {
         Sql("INSERT INTO CDN.TwrCeny VALUES (1, 2, 9.5); INSERT INTO CDN.TwrIlosci VALUES (1, 1, 5); INSERT INTO CDN.TraElem (TrE_TrNId, TrE_TwrId, TrE_Ilosc) VALUES (2, 1, 3)");
         Okna(() => hello.EksportKolektor(login, 1, 2, 1, 0, 1));
@@ -159,7 +159,7 @@ public class Testy
     }
 
     [Fact]
-    public void ZamowieniaNaKorekte_DodajTestowyTowar()
+    public void KorektyITowarTestowy()
     {
         Sql("INSERT INTO CDN.TraNag (TrN_Typ, TrN_PodId) VALUES (3, 4), (1, 4), (3, 5); INSERT INTO CDN.TraElem (TrE_TrNId, TrE_TwrId, TrE_Ilosc) VALUES (1, 7, 2); INSERT INTO CDN.Towary (Twr_Kod) VALUES ('TEST1')");
         hello.RealizujZamKorekta(login, 1, false);
@@ -171,7 +171,7 @@ public class Testy
     }
 
     [Fact]
-    public void Serwis_SmsCzesciDokumentyImportUprawnienia()
+    public void Serwis()
     {
         Sql("INSERT INTO CDN.SrsZlecenia (SrZ_PodId) VALUES (1), (2)");
         hello.WyslijSms(login, 1, false);
@@ -188,7 +188,7 @@ public class Testy
     }
 
     [Fact]
-    public void Produkcja_PlanImportPlanowRozliczenieKompletacja()
+    public void Produkcja()
     {
         Sql("INSERT INTO CDN.TraNag (TrN_Typ, TrN_Bufor) VALUES (1, 1), (1, 0), (5, 1); INSERT INTO CDN.TraElem (TrE_TrNId, TrE_TwrId, TrE_Ilosc) VALUES (1, 1, 10), (1, 2, 1), (2, 1, 50), (3, 1, 3);" +
             "INSERT INTO CDN.TwrIlosci VALUES (1, 1, 2), (2, 1, 1), (1, 2, 1); INSERT INTO CDN.Receptury VALUES (1, 2, 2), (1, 3, 1); INSERT INTO CDN.TwrCeny VALUES (2, 1, 3), (3, 1, 4), (3, 2, 100)");

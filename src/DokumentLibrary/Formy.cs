@@ -10,7 +10,8 @@ namespace DokumentLibrary;
 // formatka z siatką danych i przyciskiem OK
 public class dokForm : Form
 {
-    protected DataGridView siatka = new DataGridView { Dock = DockStyle.Fill };
+    // nowe wiersze dopisuje zadanie, puste na końcu tabeli
+    protected DataGridView siatka = new DataGridView { Dock = DockStyle.Fill, AllowUserToAddRows = false };
 
     public dokForm()
     {
@@ -28,7 +29,7 @@ public class dokForm : Form
     // zmiany z siatki trafiają do danych przed zamknięciem
     protected override void OnFormClosing(FormClosingEventArgs e)
     {
-        siatka.EndEdit();
+        siatka.CurrentCell = null;
         if (siatka.DataSource != null)
             BindingContext[siatka.DataSource].EndCurrentEdit();
         base.OnFormClosing(e);
@@ -44,12 +45,12 @@ public class ImportZdalnyForm : Form
     public ImportZdalnyForm()
     {
         Text = "Import z odległej bazy";
+        Width = 700;
         Button uruchom = new Button { Text = "Uruchom", Dock = DockStyle.Bottom };
         uruchom.Click += delegate
         {
-            dsSchematyImportu.ImportSchematRow row = schematy.SelectedItem as dsSchematyImportu.ImportSchematRow;
-            if (row != null)
-                Erp.ERP.uruchomSchemat(row, new dokForm(), this, true, true, true, true, "", 0);
+            if (schematy.SelectedItem != null)
+                Erp.ERP.uruchomSchemat((dsSchematyImportu.ImportSchematRow)schematy.SelectedItem, new dokForm(), this, true, true, true, true, "", 0);
         };
         Controls.Add(wyniki);
         Controls.Add(schematy);

@@ -24,7 +24,7 @@ public class Erp
         ERP = this;
     }
 
-    // otwiera połączenie z bazą firmy; nowe, gdy go brak albo zmieniły się ustawienia
+    // połączenie z bazą firmy, nowe przy zmianie ustawień
     public bool PolaczSql()
     {
         try
@@ -241,7 +241,7 @@ public static class ZebraProcesor
     public static int ileKopi;
     public static string user;
 
-    // etykieta z szablonu ZPL: pola {kolumna} i {user}, liczba kopii ^PQ, dopisana do drukarki
+    // etykieta ZPL z polami wiersza i {user}, kopie ^PQ, dopisana do drukarki
     public static void Drukuj(dsSchematyImportu.ImportSchematRow row, DataRow wiersz)
     {
         string etykieta = row.ZpI_Szablon.Replace("{user}", user);

@@ -33,7 +33,7 @@ public static class OperacjeStarter
     static Erp Baza { get { return Program.ERP; } }
     static Ustawienia Ustawienia { get { return Program.Ustawienia; } }
 
-    // plik w katalogu z ustawień; katalog powstaje przy pierwszym użyciu
+    // plik w katalogu, który powstaje przy pierwszym użyciu
     static string Sciezka(string katalog, string nazwa)
     {
         Directory.CreateDirectory(katalog);
@@ -200,7 +200,7 @@ public static class OperacjeStarter
         return pozycje.Count;
     }
 
-    // kod;ean;nazwa;cena;stan do towary1.csv, towary2.csv ... po paczka linii
+    // kod;ean;nazwa;cena;stan do towary<n>.csv po paczka linii
     public static int EksportTowarow(int magId, int cenaNr, int grupaId, int paczka, bool rotowane)
     {
         List<string> linie = Csv(Baza.Pobierz("SELECT t.Twr_Kod, t.Twr_EAN, t.Twr_Nazwa, COALESCE(c.TwC_Wartosc, 0) AS Cena, COALESCE(i.TwI_Ilosc, 0) AS Stan FROM CDN.Towary t LEFT JOIN CDN.TwrCeny c ON c.TwC_TwrId = t.Twr_TwrId AND c.TwC_Numer = @p1 LEFT JOIN CDN.TwrIlosci i ON i.TwI_TwrId = t.Twr_TwrId AND i.TwI_MagId = @p0 WHERE (@p2 = 0 OR t.Twr_Grupa = @p2) AND (@p3 = 0 OR i.TwI_Ilosc > 0) ORDER BY t.Twr_Kod", magId, cenaNr, grupaId, rotowane ? 1 : 0));
@@ -227,7 +227,7 @@ public static class OperacjeStarter
         return zapisane.Count;
     }
 
-    // plan na dziś od nowa: zamówione w ZS w buforze minus stan wszystkich magazynów
+    // plan na dziś od nowa: zamówione w ZS w buforze minus stan
     public static int Planuj()
     {
         Baza.Wykonaj("DELETE FROM PlanProdukcji WHERE PlP_Data = @p0", DateTime.Today);
@@ -240,7 +240,7 @@ public static class OperacjeStarter
         return ImportKatalogu(Ustawienia.KatalogPlanow, "INSERT INTO PlanProdukcji (PlP_TwrId, PlP_Ilosc, PlP_Data) SELECT Twr_TwrId, CAST(@p1 AS DECIMAL(15,4)), CAST(@p2 AS DATE) FROM CDN.Towary WHERE Twr_Kod = @p0");
     }
 
-    // plik do katalogu wysyłkowego bramki SMS: telefon, potem tekst
+    // plik SMS dla bramki: telefon, potem tekst
     public static string WyslijSms(int zlecId, bool potwierdzenie)
     {
         SprawdzUprawnienia();
@@ -293,7 +293,7 @@ public static class OperacjeStarter
     {
         DataTable operatorzy = new DataTable();
         operatorzy.Columns.Add("Operator");
-        foreach (string o in Ustawienia.OperatorzySerwisu.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+        foreach (string o in (Ustawienia.OperatorzySerwisu + ",,,,,").Split(','))
             operatorzy.Rows.Add(o);
         if (new dokForm().Pokaz(operatorzy, "Uprawnienia serwisowe") != DialogResult.OK)
             return;
@@ -367,7 +367,7 @@ public static class OperacjeStarter
         return ImportPliku(plik, "INSERT INTO CDN.UmowyZlecenia (Umw_PraId, Umw_Miesiac, Umw_Kwota, Umw_Opis) SELECT Pra_PraId, @p0, CAST(@p2 AS DECIMAL(15,2)), @p3 FROM CDN.Pracownicy WHERE Pra_Kod = @p1", miesiac);
     }
 
-    // cena pozycji PW = suma ilości z receptury razy cena składnika z cennika 1
+    // cena PW = suma ilości z receptury razy ceny składników z cennika 1
     public static int UruchomRozliczenieProdukcji(int dokumentId)
     {
         if (Convert.ToInt32(Baza.Wartosc("SELECT COUNT(*) FROM CDN.TraNag WHERE TrN_TrNId = @p0 AND TrN_Typ = @p1", dokumentId, PW)) == 0)

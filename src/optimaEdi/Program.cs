@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.ComponentModel;
+using System.Data;
 using System.IO;
 using System.Windows.Forms;
 using System.Xml.Serialization;
@@ -12,8 +12,7 @@ namespace optimaEdi;
 // symbol z kolektora i kod towaru, na który wskazuje
 public class MapaSymbolu
 {
-    public string Symbol { get; set; }
-    public string Kod { get; set; }
+    public string Symbol, Kod;
 }
 
 // ustawienia dodatku, zapisywane w pliku Ustawienia.xml
@@ -62,7 +61,7 @@ public static class Program
 
 public static class OptimaErp
 {
-    // początek każdego zadania: ustawienia, login operatora, połączenie z bazą firmy
+    // początek każdego zadania: ustawienia, login, baza firmy
     public static void initLib(dynamic login)
     {
         Program.checkConfig();
@@ -71,6 +70,7 @@ public static class OptimaErp
     }
 }
 
+// ustawienia dodatku; OK zapisuje plik
 public class UstawieniaForm : Form
 {
     public UstawieniaForm()
@@ -78,24 +78,36 @@ public class UstawieniaForm : Form
         Text = "Ustawienia";
         Controls.Add(new PropertyGrid { Dock = DockStyle.Fill, SelectedObject = Program.Ustawienia });
         Controls.Add(new Button { Text = "OK", Dock = DockStyle.Bottom, DialogResult = DialogResult.OK });
-        FormClosed += ZapiszPoOk;
-    }
-
-    // OK zapisuje ustawienia
-    public static void ZapiszPoOk(object forma, FormClosedEventArgs e)
-    {
-        if (((Form)forma).DialogResult == DialogResult.OK)
-            Program.zapiszConfig();
+        FormClosed += delegate
+        {
+            if (DialogResult == DialogResult.OK)
+                Program.zapiszConfig();
+        };
     }
 }
 
-// mapa symboli kolektora na kody towarów
+// mapa symboli kolektora na kody towarów; OK zapisuje ustawienia
 public class SymbolMapForm : dokForm
 {
     public SymbolMapForm()
     {
         Text = "Mapowanie symboli";
-        siatka.DataSource = new BindingList<MapaSymbolu>(Program.Ustawienia.MapaSymboli);
-        FormClosed += UstawieniaForm.ZapiszPoOk;
+        DataTable mapa = new DataTable();
+        mapa.Columns.Add("Symbol");
+        mapa.Columns.Add("Kod");
+        foreach (MapaSymbolu m in Program.Ustawienia.MapaSymboli)
+            mapa.Rows.Add(m.Symbol, m.Kod);
+        for (int i = 0; i < 5; i++)
+            mapa.Rows.Add();
+        siatka.DataSource = mapa;
+        FormClosed += delegate
+        {
+            if (DialogResult != DialogResult.OK)
+                return;
+            Program.Ustawienia.MapaSymboli.Clear();
+            foreach (DataRow r in mapa.Select("Symbol <> ''"))
+                Program.Ustawienia.MapaSymboli.Add(new MapaSymbolu { Symbol = r[0].ToString(), Kod = r[1].ToString() });
+            Program.zapiszConfig();
+        };
     }
 }

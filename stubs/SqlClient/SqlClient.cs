@@ -22,7 +22,6 @@ public class SqlCommand : IDisposable
 {
     internal readonly NpgsqlCommand Npg;
     public SqlCommand(string cmdText, SqlConnection connection) { Npg = new NpgsqlCommand(cmdText, connection.Npg); }
-    // parameters are added to the command itself
     public SqlCommand Parameters { get { return this; } }
     public CommandType CommandType { get { return Npg.CommandType; } set { Npg.CommandType = value; } }
     public int ExecuteNonQuery() { return Npg.ExecuteNonQuery(); }
