@@ -152,9 +152,12 @@ public static class OperacjeStarter
             List<string[]> linie = Linie(plik);
             foreach (string[] l in linie)
                 TowarId(l[1]);
-            int trnId = NowyDokument(ZS, Szukaj("SELECT MIN(Knt_KntId) FROM CDN.Kontrahenci WHERE Knt_Kod = @p0", linie[0][0], "Nieznany kontrahent: "), 1, 0, true);
-            foreach (string[] l in linie)
-                Element(trnId, TowarId(l[1]), l[2], l[3]);
+            if (linie.Count > 0)
+            {
+                int trnId = NowyDokument(ZS, Szukaj("SELECT MIN(Knt_KntId) FROM CDN.Kontrahenci WHERE Knt_Kod = @p0", linie[0][0], "Nieznany kontrahent: "), 1, 0, true);
+                foreach (string[] l in linie)
+                    Element(trnId, TowarId(l[1]), l[2], l[3]);
+            }
             Oznacz(plik);
         }
         return pliki.Length;
