@@ -25,7 +25,7 @@ namespace csharp.activex.sample
         [DispId(3)]
         string ImportKolektor(object login, int KntId);
         /// <summary>
-        /// DispIds are not sequential: 33 comes after 3 and 40 to 44 follow 29. Late-bound callers
+        /// DispIds are not sequential: 33 comes after 3 and 40 to 44 follow 30. Late-bound callers
         /// bind by these numbers, so existing values must stay fixed when members are added.
         /// </summary>
         [DispId(33)]

@@ -201,6 +201,8 @@ public class Testy
         Assert.Throws<Exception>(() => hello.RozliczenieProdukcji(login, 1));
         hello.ZmianyKompletacji(login);
         hello.ZmianyKompletacji(login);
+        var m = typeof(IHello).GetMethods();
+        Assert.Equal(m.Length, m.Select(x => x.CustomAttributes.Single().ConstructorArguments[0].Value).Distinct().Count());
         Assert.Equal("5::10.00,6:3:6.0000,6:3:3.0000", Wiersze("SELECT TrN_Typ, TrN_ZrdId, CASE WHEN TrN_Typ = 6 THEN TrE_Ilosc ELSE TrE_Cena END" + Dok + " WHERE TrN_Typ > 1 ORDER BY TrN_Typ, TrE_TwrId"));
     }
 
