@@ -258,7 +258,7 @@ namespace csharp.activex.sample
         {
             OptimaErp.initLib(login);
 
-            ((DokumentLibraryCore.Erp)Program.ERP).PolaczSql();
+            Program.ERP.PolaczSql();
 
             // Schema id 0 opens the selection form. Any other id runs that one schema with the
             // given flags.
@@ -282,7 +282,7 @@ namespace csharp.activex.sample
             {
                 LogZebra("START schemat=" + schematId + " kopii=" + ileKopii + " parms=[" + parms + "]");
                 OptimaErp.initLib(login);
-                DiagnozaPolaczenia(((DokumentLibraryCore.Erp)Program.ERP).PolaczSql());
+                DiagnozaPolaczenia(Program.ERP.PolaczSql());
                 // ZebraProcesor.ileKopi and user are static fields, so their values carry over to
                 // later calls in the same process.
                 DokumentLibraryCore.ZebraProcesor.ileKopi = ileKopii;
@@ -352,7 +352,7 @@ namespace csharp.activex.sample
         public string UruchomSchematParms(dynamic login, int schematId, string parms)
         {
             OptimaErp.initLib(login);
-            ((DokumentLibraryCore.Erp)Program.ERP).PolaczSql();
+            Program.ERP.PolaczSql();
 
             DokumentLibraryCore.Erp.ERP.uruchomSchemat(DokumentLibraryCore.dsSchematyImportu.getSchemat(schematId),
                 new DokumentLibrary.dokForm(), new DokumentLibrary.ImportZdalnyForm(), false, false, false, false, parms,0);
@@ -432,7 +432,7 @@ namespace csharp.activex.sample
             {
                 LogZebra("UruchomSchematy START schematy=[" + schematy + "]");
                 OptimaErp.initLib(login);
-                DiagnozaPolaczenia(((DokumentLibraryCore.Erp)Program.ERP).PolaczSql());
+                DiagnozaPolaczenia(Program.ERP.PolaczSql());
 
                 // Only the whole string is trimmed, then split on commas. Int32.Parse throws on an
                 // empty entry or a non-number such as "3,,4", and the catch below rethrows it.
@@ -477,7 +477,7 @@ namespace csharp.activex.sample
             try
             {
                 OptimaErp.initLib(login);
-                ((DokumentLibraryCore.Erp)Program.ERP).PolaczSql();
+                Program.ERP.PolaczSql();
 
                 DokumentLibraryCore.dsSchematyImportu.ImportSchematRow row = DokumentLibraryCore.dsSchematyImportu.getSchemat(schematId);
                 // A missing schema is reported as text before any document is touched.
