@@ -440,12 +440,11 @@ namespace csharp.activex.sample
                 foreach (string s in schematy.Trim().Split(','))
                 {
                     Int32 schemat = Int32.Parse(s);
-                    string parms = "";
 
                     DokumentLibraryCore.Log.LogAdd("Uruchom schmemat :" + schemat, 0, "", 0);
                     LogZebra("schemat " + schemat + ": uruchamiam");
                     DokumentLibraryCore.Erp.ERP.uruchomSchemat(DokumentLibraryCore.dsSchematyImportu.getSchemat(schemat),
-                        new DokumentLibrary.dokForm(), new DokumentLibrary.ImportZdalnyForm(), false, false, true, true, parms,0);
+                        new DokumentLibrary.dokForm(), new DokumentLibrary.ImportZdalnyForm(), false, false, true, true, "",0);
                     LogZebra("schemat " + schemat + ": koniec");
                 }
 
